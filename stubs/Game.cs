@@ -57,14 +57,13 @@ public class GameCamera : MonoBehaviour
 
   // Locks the cursor for mouse look, every frame.
   [MethodImpl(MethodImplOptions.NoInlining)]
-  public void UpdateMouseCapture() { ZCursor.LockState = CursorLockMode.Locked; ZCursor.visible = false; }
+  public void UpdateMouseCapture() => ZCursor.LockState = CursorLockMode.Locked;
 }
 
 public static class ZCursor
 {
   public static CursorLockMode LockState;
-  internal static bool visible;
-  public static void Show() => visible = true;
+  public static void Show() { } // the cursor is never drawn here
 }
 
 public class Menu : MonoBehaviour

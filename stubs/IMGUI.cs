@@ -9,7 +9,7 @@ namespace UnityEngine
   public enum EventType { MouseDown, KeyDown, Repaint, Used }
   public enum KeyCode
   {
-    None, Backspace, Return, Escape, Space,
+    None, Backspace, Escape,
     A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
     RightShift, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt
   }

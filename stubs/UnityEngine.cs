@@ -11,8 +11,8 @@ namespace UnityEngine
 {
   public enum FindObjectsSortMode { None }
   public enum TextureFormat { RGB24, RGBA32 }
-  public enum TextureWrapMode { Repeat, Clamp }
-  public enum FilterMode { Point, Bilinear }
+  public enum TextureWrapMode { Clamp }
+  public enum FilterMode { Bilinear }
   public enum CursorLockMode { None, Locked }
 
   public class Object
@@ -68,7 +68,7 @@ namespace UnityEngine
     public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
     // Awake runs at once.
-    public Component AddComponent(Type type)
+    internal Component AddComponent(Type type)
     {
       var c = (Component)Activator.CreateInstance(type, true);
       c.gameObject = this;
