@@ -95,7 +95,6 @@ namespace UnityEngine
     public GameObject gameObject { get; internal set; }
     public Transform transform => gameObject.transform;
     public T GetComponent<T>() where T : Component => gameObject.GetComponent<T>();
-    public T GetComponentInParent<T>() where T : Component => gameObject.GetComponentInParent<T>();
   }
 
   public class Behaviour : Component { public bool enabled = true; }
