@@ -82,6 +82,7 @@ namespace RunestoneSigns
       KeyboardShortcut shortcut = Hotkey.Value;
       Player player = Player.m_localPlayer;
       if (Picker != null && !Picker.Open && player && e.type == EventType.KeyDown
+          && shortcut.MainKey != KeyCode.None
           && e.keyCode == shortcut.MainKey && shortcut.Modifiers.All(k => ModifierHeld(k, e))
           && CanInput(player))
       {

@@ -46,6 +46,11 @@ namespace RunestoneSigns.Tests
       Assert.False(PickerOpen);
       Host.Frame(KeyCode.J, new[] { KeyCode.LeftAlt });
       Assert.True(PickerOpen);
+      Host.Unload(plugin);
+      File.WriteAllText(ConfigPath, File.ReadAllText(ConfigPath).Replace("= LeftAlt + J", "= None"));
+      plugin = Host.Load<Plugin>();
+      Host.Frame(type: "x");
+      Assert.False(PickerOpen);
     }
 
     [Fact]
