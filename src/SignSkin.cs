@@ -108,16 +108,16 @@ namespace RunestoneSigns
       var inside = AccessTools.Method(typeof(PrivateArea), "IsInside");
       var enabled = AccessTools.Method(typeof(PrivateArea), "IsEnabled");
       var permitted = AccessTools.Method(typeof(PrivateArea), "IsPermitted");
-      bool ownedAll = false, blocked = false;
+      bool ownedAny = false, blocked = false;
       foreach (PrivateArea a in list)
       {
         if (!a || !(bool)enabled.Invoke(a, null)
             || !(bool)inside.Invoke(a, new object[] { transform.position, 0f })) continue;
         bool owned = a.GetComponent<Piece>().GetCreator() == playerId
           || (bool)permitted.Invoke(a, new object[] { playerId });
-        ownedAll |= owned; blocked |= !owned;
+        ownedAny |= owned; blocked |= !owned;
       }
-      return ownedAll || !blocked;
+      return ownedAny || !blocked;
     }
 
     /// <summary>
