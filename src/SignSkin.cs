@@ -27,9 +27,9 @@ namespace RunestoneSigns
     public static bool SignLinkOwns(Sign s)
     {
       ZDO z = s ? s.GetComponent<ZNetView>()?.GetZDO() : null;
-      return z != null && (z.GetLong(StringExtensionMethods.GetStableHashCode("signlink_made"), 0L) != 0L
-        || z.GetInt(StringExtensionMethods.GetStableHashCode("signlink_copy"), 0) != 0
-        || !string.IsNullOrEmpty(z.GetString(StringExtensionMethods.GetStableHashCode("signlink_src"), "")));
+      return z != null && (z.GetLong("signlink_made".GetStableHashCode(), 0L) != 0L
+        || z.GetInt("signlink_copy".GetStableHashCode(), 0) != 0
+        || !string.IsNullOrEmpty(z.GetString("signlink_src".GetStableHashCode(), "")));
     }
 
     /// <summary>
